@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Net;
@@ -222,7 +223,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
             if (config.ContainsKey("activeDepts") && config["activeDepts"] is JArray)
             {
                 JArray deptArray = (JArray)config["activeDepts"];
-                if (!deptArray.Contains(patientInfo["org_id"]))
+                if (!deptArray.Values<string>().Contains((string)patientInfo["org_id"]))
                 {
                     log.Info("配置activeDepts: " + deptArray.ToString() + ", 不包含科室: " + patientInfo["org_id"]);
                     return;

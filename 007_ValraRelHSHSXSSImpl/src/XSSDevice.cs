@@ -722,11 +722,11 @@ namespace ValraRel.HS.HSXSSImpl
         }
 
         /// <summary>
-        /// This always returns false, whatever supportPreview was set to in Init.
+        /// Returns the supportPreview value that Init read, true when Init read none.
         /// </summary>
         public override bool IsSupportHandSignPreview()
         {
-            return false;//测试是否支持预览功能
+            return supportPreview;//测试是否支持预览功能
         }
     }
    

@@ -333,7 +333,7 @@ namespace ValraRel.CA.CAJLAXImpl
                 return null;
             }
 
-            return new X509Certificate2(this.strUserCert);
+            return new X509Certificate2(Convert.FromBase64String(this.strUserCert));
         }
 
 

@@ -297,6 +297,7 @@ namespace ValraRel.CA.CABJCAImpl
                 h = Stime.Substring(8, 2);
                 m = Stime.Substring(10, 2);
                 s = Stime.Substring(12, 2);
+                return y + "-" + M + "-" + d + " " + h + ":" + m + ":" + s;
             }
             return null;
         }
@@ -312,7 +313,7 @@ namespace ValraRel.CA.CABJCAImpl
             {
                 return null;
             }
-            return new X509Certificate2(strUserCert);
+            return new X509Certificate2(Convert.FromBase64String(strUserCert));
 
         }
 
@@ -398,7 +399,7 @@ namespace ValraRel.CA.CABJCAImpl
                 ui.IdNo = loginForm.StrEmpIdNo;
                 ui.CertId = loginForm.StrCertId;
                 ui.Cert = loginForm.StrUserCert;
-                ui.SignPic = loginForm.StrEmpIdNo;
+                ui.SignPic = loginForm.StrPicBase64;
             }
 
             loginForm.Dispose();
