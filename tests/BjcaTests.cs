@@ -25,7 +25,7 @@ namespace Security.Tests
 
         internal static T AsZhangSan<T>(Func<T> call)
         {
-            using (new FormDriver(FormDriver.Login("zhangsan", "111111")))
+            using (new FormDriver(FormDriver.Login(ZhangSan, "111111")))
                 return call();
         }
 
@@ -54,11 +54,11 @@ namespace Security.Tests
         public void StartLoginReturnsTheHolder()
         {
             UserInfo user;
-            using (new FormDriver(FormDriver.Login("lisi", "222222")))
+            using (new FormDriver(FormDriver.Login(LiSi, "222222")))
                 user = Device().StartLogin();
             Assert.Equal("李四", user.Name);
             Assert.Equal(LiSi, user.IdNo);
-            Assert.Equal(Picture("lisi"), user.SignPic);
+            Assert.Equal(Picture(LiSi), user.SignPic);
         }
 
         [Fact]
@@ -109,7 +109,7 @@ namespace Security.Tests
             CADevice device = Device();
             var cert = AsZhangSan(() => device.GetSignCert("张三", ZhangSan, "u1"));
             Assert.Contains("CN=张三", cert.Subject);
-            Assert.Equal(Picture("zhangsan"), device.GetUserPic("张三", ZhangSan, "u1"));
+            Assert.Equal(Picture(ZhangSan), device.GetUserPic("张三", ZhangSan, "u1"));
         }
 
         [Fact]
@@ -127,7 +127,7 @@ namespace Security.Tests
         public void LoginIsKeptForTheSameIdNumberAndAskedForAnother()
         {
             BJCADevice device = new BJCADevice();
-            using (FormDriver driver = new FormDriver(FormDriver.Login("zhangsan", "111111"), FormDriver.Login("lisi", "222222")))
+            using (FormDriver driver = new FormDriver(FormDriver.Login(ZhangSan, "111111"), FormDriver.Login(LiSi, "222222")))
             {
                 Assert.NotNull(device.Signature("a", "pk", "o", "d", "张三", ZhangSan, "u1"));
                 Assert.NotNull(device.Signature("b", "pk", "o", "d", "张三", ZhangSan, "u1"));
@@ -140,7 +140,7 @@ namespace Security.Tests
         [Fact]
         public void WrongPinKeepsTheFormOpen()
         {
-            using (FormDriver driver = new FormDriver(FormDriver.Login("zhangsan", "000000"), FormDriver.Close, FormDriver.Login("zhangsan", "111111")))
+            using (FormDriver driver = new FormDriver(FormDriver.Login(ZhangSan, "000000"), FormDriver.Close, FormDriver.Login(ZhangSan, "111111")))
             {
                 Assert.NotNull(new BJCADevice().Timestamp("a", "张三", ZhangSan, "u1"));
                 Assert.Equal(3, driver.Handled);
@@ -151,7 +151,7 @@ namespace Security.Tests
         public void WrongHolderIsRefusedAndCancelGivesNothing()
         {
             BJCADevice device = new BJCADevice();
-            using (FormDriver driver = new FormDriver(FormDriver.Login("lisi", "222222"), FormDriver.Close, FormDriver.Close))
+            using (FormDriver driver = new FormDriver(FormDriver.Login(LiSi, "222222"), FormDriver.Close, FormDriver.Close))
             {
                 Assert.Null(device.GetUserPic("张三", ZhangSan, "u1"));
                 Assert.Contains("不是当前操作员", driver.LastMessage);

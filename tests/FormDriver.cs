@@ -38,12 +38,12 @@ namespace Security.Tests
             steps[Handled++](form);
         }
 
-        public static Action<Form> Login(string certPrefix, string pin)
+        public static Action<Form> Login(string idNo, string pin)
         {
             return form =>
             {
                 ComboBox cbo = (ComboBox)form.Controls.Find("cboCert", true)[0];
-                cbo.SelectedItem = cbo.Items.Cast<string>().First(i => i.StartsWith(certPrefix) || i.Contains("CN=" + certPrefix));
+                cbo.SelectedItem = cbo.Items.Cast<string>().First(i => i.Contains(idNo));
                 form.Controls.Find("txtPin", true)[0].Text = pin;
                 // 在对话框自己的消息循环里点击：Mono 的 Timer 在 Tick 处理期间不会再触发，嵌套的提示框就没人关闭
                 form.BeginInvoke(new Action(((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
