@@ -113,6 +113,29 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void LoginFormReloadsWhenTheKeyChanges()
+        {
+            string key = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "usbkey");
+            int before = 0, after = 0;
+            using (new FormDriver(form =>
+            {
+                ComboBox cbo = (ComboBox)form.Controls.Find("cboCert", true)[0];
+                before = cbo.Items.Count;
+                File.Copy(Path.Combine(key, ZhangSan + ".pfx"), Path.Combine(key, "inserted.pfx"), true);
+                for (int i = 0; i < 50 && cbo.Items.Count == before; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    Application.DoEvents();
+                }
+                after = cbo.Items.Count;
+                File.Delete(Path.Combine(key, "inserted.pfx"));
+                form.Close();
+            }))
+                Assert.Null(new BJCADevice().StartLogin());
+            Assert.Equal(before + 1, after);
+        }
+
+        [Fact]
         public void EmptyTextIsRefusedBeforeAnyLogin()
         {
             using (FormDriver driver = new FormDriver(FormDriver.Close, FormDriver.Close))

@@ -294,6 +294,9 @@ namespace ASAppComLib
             return "";
         }
 
+        /// <summary>
+        /// 上一次调用的结果码：失败时是它的错误码，成功时为 0。
+        /// </summary>
         public int AS_GetLastError()
         {
             return lastError;
