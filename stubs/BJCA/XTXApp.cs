@@ -62,7 +62,7 @@ namespace XTXAppCOMLib
             }
             catch (Exception e)
             {
-                lastErrMsg = "登录失败，PIN码错误或证书不在key上: " + e.Message;
+                lastErrMsg = "登录失败: " + e.Message;
                 return false;
             }
         }

@@ -30,7 +30,6 @@ namespace JITComVCTKExLib
         public const int CertNotReady = 4;
 
         private int errorCode;
-        private int chooseType;
         private string certId;
         private X509Certificate2 signCert;
 
@@ -71,9 +70,11 @@ namespace JITComVCTKExLib
             signCert = null;
         }
 
+        /// <summary>
+        /// 本替身只有按 DN 选择证书一种方式（SetCert）。
+        /// </summary>
         public void SetCertChooseType(int chooseType)
         {
-            this.chooseType = chooseType;
         }
 
         /// <summary>
