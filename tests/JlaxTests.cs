@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using log4net.Appender;
 using ValraRel.CA.CAInterface.Device;
@@ -32,9 +33,11 @@ namespace Security.Tests
             CADevice device = Device();
             SignResult one = AsZhangSan(() => device.Signature("护理记录", "pk", "owner", "desc", "张三", ZhangSan, "u1"));
             Assert.True(device.VerifySignature("护理记录", one.signature, "张三", ZhangSan, "u1"));
-            string changed = Convert.ToBase64String(Encoding.UTF8.GetBytes(
-                Encoding.UTF8.GetString(Convert.FromBase64String(one.signature)).Replace(Convert.ToBase64String(Encoding.UTF8.GetBytes("护理记录")), Convert.ToBase64String(Encoding.UTF8.GetBytes("护理记录!")))));
-            Assert.False(device.VerifySignature("护理记录", changed, "张三", ZhangSan, "u1"));
+            Assert.False(device.VerifySignature("护理记求", one.signature, "张三", ZhangSan, "u1"));
+            string changed = Convert.ToBase64String(BitConverter.ToString(Convert.FromBase64String(one.signature))
+                .Replace(BitConverter.ToString(Encoding.UTF8.GetBytes("护理记录")), BitConverter.ToString(Encoding.UTF8.GetBytes("护理记求")))
+                .Split('-').Select(b => Convert.ToByte(b, 16)).ToArray());
+            Assert.False(device.VerifySignature("护理记求", changed, "张三", ZhangSan, "u1"));
 
             SignResult[] batch = device.Signature(new[] { "a", "b" }, new[] { "pk1" }, new[] { "o" }, new[] { "d" }, "张三", ZhangSan, "u1");
             Assert.Equal("pk1", batch[1].dataPk);

@@ -43,10 +43,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
             {
                 if (connectedSocket != null)
                 {
-                    if (connectedSocket.Connected)
-                    {
-                        connectedSocket.Close();
-                    }
+                    connectedSocket.Close();
                     this.connectedSocket = null;
                 }
                 // Only a process this instance started itself is killed; an instance found already
@@ -72,6 +69,11 @@ namespace ValraRel.CDSS.CDSSHMImpl
                 {
                     if (connectedSocket == null || !connectedSocket.Connected)
                     {
+                        // A socket that lost its connection is closed before a new one replaces it.
+                        if (connectedSocket != null)
+                        {
+                            connectedSocket.Close();
+                        }
                         // Makes sure the listener's process exists before trying to connect, since
                         // the connect loop does not start it.
                         this.CheckMaysonStatus();
@@ -80,11 +82,11 @@ namespace ValraRel.CDSS.CDSSHMImpl
                         // last failure is rethrown, and only if no attempt succeeded.
                         for (int i = 0; i < 20; i++)
                         {
+                            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             try
                             {
                                 log.Info("准备连接慧每CDSS程序，127.0.0.1：8889");
                                 IPEndPoint p = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 8889);
-                                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                                 s.Connect(p);
                                 log.Info("连接慧每CDSS程序成功");
                                 connectedSocket = s;
@@ -93,6 +95,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
                             }
                             catch (Exception e)
                             {
+                                s.Close();
                                 lastEx = e;
                                 log.Error("连接慧每CDSS出错", e);
                                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(0.5));
@@ -270,7 +273,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
                 data["inpatientDepartment"] = patientInfo["org_name"];
                 data["inpatientAreaId"] = patientInfo["ward_code"];
                 // Uses the user's organisation name when the patient has no curr_ward.
-                data["inpatientArea"] = patientInfo["curr_ward"] == null ? userInfo["org"]["orgName"] : patientInfo["curr_ward"];
+                data["inpatientArea"] = (string)patientInfo["curr_ward"] == null ? userInfo["org"]["orgName"] : patientInfo["curr_ward"];
                 data["currentBedCode"] = patientInfo["bed"];
                 data["pageSource"] = 6;
                 data["triggerSource"] = 2;

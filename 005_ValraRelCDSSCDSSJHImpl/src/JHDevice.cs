@@ -146,11 +146,11 @@ namespace ValraRel.CDSS.CDSSJHImpl
                 dllArg["binganshouye"]["marital_status"] = "";
                 // If the patient has no current ward, the user's own department name is used for
                 // the admission, district and current department names.
-                dllArg["binganshouye"]["dept_admission_to_name"] = patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
+                dllArg["binganshouye"]["dept_admission_to_name"] = (string)patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
                 dllArg["binganshouye"]["dept_admission_to_code"] = patientInfo["ward_code"];
                 dllArg["binganshouye"]["dept_discharge_from_name"] = "";
                 dllArg["binganshouye"]["dept_discharge_from_code"] = "";
-                dllArg["binganshouye"]["district_admission_to_name"] = patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
+                dllArg["binganshouye"]["district_admission_to_name"] = (string)patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
                 dllArg["binganshouye"]["drug_allergy_name"] = "";
                 dllArg["binganshouye"]["mr_doctor_part_status"] = "";
                 dllArg["binganshouye"]["archiving_date"] = "";
@@ -159,7 +159,7 @@ namespace ValraRel.CDSS.CDSSJHImpl
                 dllArg["binganshouye"]["bed_no"] = patientInfo["bed"];
                 dllArg["binganshouye"]["ward_date_time"] = patientInfo["activityB"]==null?"":patientInfo["activityB"];
                 dllArg["binganshouye"]["now_dept_code"] = patientInfo["ward_code"];
-                dllArg["binganshouye"]["now_dept_name"] = patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
+                dllArg["binganshouye"]["now_dept_name"] = (string)patientInfo["curr_ward"]==null?userInfo["org"]["orgName"]:patientInfo["curr_ward"];
                 dllArgs.Add(dllArg);
             }
             else if ((pageSource == "2" || pageSource == "3")
@@ -282,10 +282,11 @@ namespace ValraRel.CDSS.CDSSJHImpl
                 if (hulichuruliangjilu.Count > 0)
                 {
                     // The clone is taken after the vital-signs branch may already have written
-                    // pageSource "80-3" and hulitizhengyangli into dllArg, so both are overwritten
-                    // or carried along; the clone keeps the second message from sharing the first
-                    // message's JObject.
+                    // pageSource "80-3" and hulitizhengyangli into dllArg, so pageSource is
+                    // overwritten and the vital signs are removed; the clone keeps the second
+                    // message from sharing the first message's JObject.
                     JObject dllArg2 = (JObject)dllArg.DeepClone();
+                    dllArg2.Remove("hulitizhengyangli");
                     dllArg2["pageSource"] = "80-4";
                     dllArg2["hulichuruliangjilu"] = hulichuruliangjilu;
                     dllArgs.Add(dllArg2);

@@ -19,10 +19,10 @@ namespace ValraRel.HS.HSXSSImpl
 
         private bool supportPreview = true;
         /// <summary>
-        /// This component is created when the object is built, and Init creates it again. If the
-        /// client is not installed, construction fails before Init's message box can be shown.
+        /// This component is created by Init, which tells the user when the client is not
+        /// installed. Until then it is null.
         /// </summary>
-        ASAppCom asAppCom = new ASAppComLib.ASAppCom();
+        ASAppCom asAppCom;
 
         /// <summary>
         /// The xmlParams argument is parsed as JSON, not XML. Only the "supportPreview" key is read
@@ -203,11 +203,12 @@ namespace ValraRel.HS.HSXSSImpl
 
             string tempScreenPos = asAppCom.AS_GetExtendScreenPos();
             // AS_GetExtendScreenPos returns a string, so errors are found through AS_GetLastError
-            // instead. The device stays connected when this throws.
+            // instead. The device is disconnected before this throws.
             ret = asAppCom.AS_GetLastError();
 
             if (ret != 0)
             {
+                asAppCom.AS_DisConnectDev();
                 throw new HSBizException(GetASErrorMessage(ret));
             }
             ret = asAppCom.AS_DisConnectDev();

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using JITComVCTKExLib;
 using System.Windows.Forms;
 using JITClientCOMAPILib;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using log4net;
 
@@ -287,7 +288,10 @@ namespace ValraRel.CA.CAJLAXImpl
             // 验证Pkcs7签名成功，关闭连接
             JITClient.FinalizeServerConnectEx();
 
-            return true;
+            // 签名中的原文须与传入的原文一致
+            SignedCms signedCms = new SignedCms();
+            signedCms.Decode(Convert.FromBase64String(signData));
+            return Encoding.UTF8.GetString(signedCms.ContentInfo.Content) == orginData;
         }
 
         public override bool VerifySignature(byte[] orignData, byte[] signData, string empName, string empIdNo, string userId)
@@ -366,6 +370,7 @@ namespace ValraRel.CA.CAJLAXImpl
 
                 if (String.IsNullOrEmpty(loginForm.StrPicBase64))
                 {
+                    loginForm.Dispose();
                     return false;
                 }
 

@@ -2,8 +2,8 @@
 // 服务器在进程内替代：连接只检查地址与端口，时间戳见 TimestampService，带原文的签名见 JITVCTKExClass.AttachSignStr。
 using System;
 using System.Net;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using UsbKeyStandIn;
 
 namespace JITClientCOMAPILib
@@ -87,28 +87,30 @@ namespace JITClientCOMAPILib
         }
 
         /// <summary>
-        /// 带原文的签名用其中的证书验证通过时为 0。
+        /// 带原文的 PKCS#7 签名用其中的证书验证通过时为 0。
         /// </summary>
         public int VerifyAttachedSign(string signed)
         {
             if (!connected)
                 return Result(NotConnected);
-            string[] parts;
-            string text;
-            X509Certificate2 cert;
+            SignedCms cms = new SignedCms();
             try
             {
-                parts = Encoding.UTF8.GetString(Convert.FromBase64String(signed)).Split('\n');
-                text = Encoding.UTF8.GetString(Convert.FromBase64String(parts[0]));
-                cert = parts.Length == 3 ? UsbKeyFolder.FromBase64(parts[2]) : null;
+                cms.Decode(Convert.FromBase64String(signed));
             }
             catch (Exception)
             {
                 return Result(SignedDataNotParsed);
             }
-            if (cert == null)
-                return Result(SignedDataNotParsed);
-            return Result(UsbKeyFolder.Verify(cert, text, parts[1]) ? 0 : SignatureInvalid);
+            try
+            {
+                cms.CheckSignature(true);
+            }
+            catch (CryptographicException)
+            {
+                return Result(SignatureInvalid);
+            }
+            return Result(0);
         }
 
         public int GetErrorCodeEx()

@@ -3,6 +3,7 @@
 // 初始化 XML 原样接收，只检查它是合法的 XML。
 using System;
 using System.Linq;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -106,7 +107,7 @@ namespace JITComVCTKExLib
         }
 
         /// <summary>
-        /// 带原文的签名（base64）：原文、签名值、签名证书各占一行。
+        /// 带原文的 PKCS#7 签名（base64），原文按 UTF-8 编码，附签名证书。
         /// </summary>
         public string AttachSignStr(string certId, string data)
         {
@@ -115,10 +116,10 @@ namespace JITComVCTKExLib
                 errorCode = CertNotReady;
                 return "";
             }
-            string signed = Convert.ToBase64String(Encoding.UTF8.GetBytes(data)) + "\n" + UsbKeyFolder.Sign(signCert, data)
-                + "\n" + Convert.ToBase64String(signCert.RawData);
+            SignedCms signed = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(data)), false);
+            signed.ComputeSignature(new CmsSigner(signCert));
             errorCode = 0;
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(signed));
+            return Convert.ToBase64String(signed.Encode());
         }
 
         /// <summary>

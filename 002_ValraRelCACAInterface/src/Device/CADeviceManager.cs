@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Reflection;
 using ValraRel.CA.CAInterface.Ex;
 
@@ -15,7 +15,7 @@ namespace ValraRel.CA.CAInterface.Device
         /// The cache is keyed by full class name only. Two calls naming the same class but
         /// different assemblies or xmlParam values get the first instance created.
         /// </summary>
-        private static Dictionary<string, CADevice> devices = new Dictionary<string, CADevice>();
+        private static ConcurrentDictionary<string, CADevice> devices = new ConcurrentDictionary<string, CADevice>();
         private static object _lock = new object();
         /// <summary>
         /// Returns null when assemblyName is null or empty. On a cache hit, xmlParam is ignored,

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Reflection;
 using ValraRel.CDSS.CDSSInterface.Ex;
 
@@ -7,7 +7,7 @@ namespace ValraRel.CDSS.CDSSInterface.Device
 {
     public class CDSSDeviceManager
     {
-        private static Dictionary<string, CDSSDevice> devices = new Dictionary<string, CDSSDevice>();
+        private static ConcurrentDictionary<string, CDSSDevice> devices = new ConcurrentDictionary<string, CDSSDevice>();
 
         private static object _lock = new object();
 

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using ValraRel.HS.HSInterface.Ex;
 using System;
 using System.Reflection;
@@ -14,7 +14,7 @@ namespace ValraRel.HS.HSInterface.Device
         /// Holds one shared instance per full class name, so every caller of a class gets the same
         /// initialised device and later xmlParam values are ignored for it.
         /// </summary>
-        private static Dictionary<string, HSDevice> devices = new Dictionary<string, HSDevice>(); 
+        private static ConcurrentDictionary<string, HSDevice> devices = new ConcurrentDictionary<string, HSDevice>(); 
         private static object _lock = new object();
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace ValraRel.HS.HSInterface.Device
                     }
                 }
             } 
-            // This read happens outside the lock, while another thread may be adding a different
-            // class to the dictionary.
+            // This read happens outside the lock; the concurrent dictionary keeps it safe while
+            // another thread adds a different class.
             return devices[fullClassName];
         }
     }

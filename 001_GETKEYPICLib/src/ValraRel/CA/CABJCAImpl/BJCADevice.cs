@@ -356,6 +356,7 @@ namespace ValraRel.CA.CABJCAImpl
                 // them.
                 if (string.IsNullOrEmpty(loginForm.StrPicBase64))
                 {
+                    loginForm.Dispose();
                     return false;
                 }
                 loginForm.Dispose();
