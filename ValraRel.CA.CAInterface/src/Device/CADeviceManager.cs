@@ -44,7 +44,6 @@ namespace ValraRel.CA.CAInterface.Device
                         try
                         {
                             Assembly ass = Assembly.Load(assemblyName);
-                            Type type1 = ass.GetType(fullClassName);
                             // Yields null if the class is missing or does not implement CADevice.
                             // Init then throws, and that exception is wrapped below.
                             CADevice device = ass.CreateInstance(fullClassName) as CADevice;

@@ -35,7 +35,6 @@ namespace ValraRel.CDSS.CDSSInterface.Device
                         try
                         {
                             Assembly asm = Assembly.Load(assemblyName);
-                            Type t = asm.GetType(fullClassName);
 
                             CDSSDevice intf = asm.CreateInstance(fullClassName) as CDSSDevice;
                             intf.Init(xmlParam);

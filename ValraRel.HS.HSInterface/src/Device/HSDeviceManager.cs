@@ -56,7 +56,6 @@ namespace ValraRel.HS.HSInterface.Device
                         try
                         {
                             Assembly hsAssembly = Assembly.Load(assemblyName);
-                            Type hsDeviceClass = hsAssembly.GetType(fullClassName);
                             // If the type is missing or does not implement HSDevice, hsDevice is
                             // null and the Init call throws, which is wrapped below.
                             HSDevice hsDevice = hsAssembly.CreateInstance(fullClassName) as HSDevice;
