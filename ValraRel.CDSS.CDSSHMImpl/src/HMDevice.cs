@@ -48,9 +48,9 @@ namespace ValraRel.CDSS.CDSSHMImpl
                 }
                 // Only a process this instance started itself is killed; an instance found already
                 // running is left alone.
-                if (masysonProc != null && !masysonProc.HasExited)
+                if (maysonProc != null && !maysonProc.HasExited)
                 {
-                    masysonProc.Kill();
+                    maysonProc.Kill();
                 }
             }
             catch (Exception ex)
@@ -65,7 +65,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
             // The inner check sees a socket another thread set up while this one waited.
             if (connectedSocket == null || !connectedSocket.Connected)
             {
-                lock (obj)
+                lock (connectionLock)
                 {
                     if (connectedSocket == null || !connectedSocket.Connected)
                     {
@@ -129,10 +129,10 @@ namespace ValraRel.CDSS.CDSSHMImpl
                 // existing file wins.
                 if (string.IsNullOrWhiteSpace(mainExeFile) || !File.Exists(mainExeFile))
                 {
-                    Process[] pros2 = Process.GetProcessesByName("xap.cli.desktop");
-                    if (pros2.Length != 0)
+                    Process[] hostPros = Process.GetProcessesByName("xap.cli.desktop");
+                    if (hostPros.Length != 0)
                     {
-                        string scfRootPath = Path.GetDirectoryName(pros2[0].MainModule.FileName);
+                        string scfRootPath = Path.GetDirectoryName(hostPros[0].MainModule.FileName);
                         if (File.Exists(scfRootPath + "\\net35\\MaysonPro.exe"))
                         {
                             mainExeFile = scfRootPath + "\\net35\\MaysonPro.exe";
@@ -174,7 +174,7 @@ namespace ValraRel.CDSS.CDSSHMImpl
             psi.CreateNoWindow = true;
             psi.FileName = exeFile;
             psi.WorkingDirectory = Path.GetDirectoryName(exeFile);
-            this.masysonProc = Process.Start(psi);
+            this.maysonProc = Process.Start(psi);
             // Waits up to 10 × 0.5 s = 5 s for the new process to appear. It returns after that
             // even if the process never appears, and the connect retries then cover the remaining
             // startup time.
@@ -334,9 +334,9 @@ namespace ValraRel.CDSS.CDSSHMImpl
         }
 
         private JObject config = new JObject();
-        private object obj = new object();
+        private object connectionLock = new object();
 
         private Socket connectedSocket = null;
-        private Process masysonProc;
+        private Process maysonProc;
     }
 }
