@@ -68,7 +68,7 @@ namespace ValraRel.CDSS.CDSSJHImpl
             // 获得无参构造
             ConstructorInfo c = type.GetConstructor(Type.EmptyTypes);
             // 获得SendData方法
-            MethodInfo SendDataMethod = type.GetMethod("SendData");
+            MethodInfo sendDataMethod = type.GetMethod("SendData");
             // 获得closeExtendEXE方法
             MethodInfo closeExtendEXEMethod = type.GetMethod("closeExtendEXE");
             // 得到CSharpDLL实例
@@ -166,8 +166,8 @@ namespace ValraRel.CDSS.CDSSJHImpl
                 && (action == "1" || action == "2" || action == "3")) {
                 pageSource = "80-2";
                 dllArg["pageSource"] = pageSource;
-                JArray hliwenshumingxi = new JArray();
-                dllArg["huliwenshumingxi"] = hliwenshumingxi;
+                JArray huliwenshumingxi = new JArray();
+                dllArg["huliwenshumingxi"] = huliwenshumingxi;
                 foreach (JObject recordObject in recordData) {
                     // Each detail of each record becomes its own flat item, so one record with N
                     // details yields N entries that repeat the record's id, template and time.
@@ -194,7 +194,7 @@ namespace ValraRel.CDSS.CDSSJHImpl
                         item["dg_code"] = detail["groupCode"];
                         item["dg_name"] = detail["groupName"];
                         item["dg_seq"] = "";
-                        hliwenshumingxi.Add(item);
+                        huliwenshumingxi.Add(item);
                     }
                 }
                 dllArgs.Add(dllArg);
@@ -301,7 +301,7 @@ namespace ValraRel.CDSS.CDSSJHImpl
 				// The first argument is this process handle cut to 32 bits with ToInt32; on a
 				// 64-bit process a handle that does not fit makes ToInt32 throw an
 				// OverflowException.
-				SendDataMethod.Invoke(csharpDLL, new Object[] { Process.GetCurrentProcess().Handle.ToInt32(), dllArgJson });
+				sendDataMethod.Invoke(csharpDLL, new Object[] { Process.GetCurrentProcess().Handle.ToInt32(), dllArgJson });
 				log.Info("调用SendData完成");
             }
         }
