@@ -200,9 +200,9 @@ namespace ValraRel.CA.CABJCAImpl
                 return null;
             }
             log.Info("准备调用CreateTSByOriginalData: " + data);
-            string ataTimestamp = ts.CreateTSByOriginalData(data);    //生成时间戳
-            log.Info("调用CreateTSByOriginalData返回: " + ataTimestamp);
-            if (ataTimestamp == null || ataTimestamp == "")
+            string timestamp = ts.CreateTSByOriginalData(data);    //生成时间戳
+            log.Info("调用CreateTSByOriginalData返回: " + timestamp);
+            if (timestamp == null || timestamp == "")
             {
                 string msg = "加盖时间戳失败, 调用北京CA的CreateTSByOriginalData接口没有返回数据, " + ts.GetLastError();
                 MessageBox.Show(msg, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -211,7 +211,7 @@ namespace ValraRel.CA.CABJCAImpl
             }
 
             SignResult sr = new SignResult();
-            sr.timestamp = ataTimestamp;
+            sr.timestamp = timestamp;
 
             return sr;
         }
@@ -251,13 +251,8 @@ namespace ValraRel.CA.CABJCAImpl
             string certRoot;
             certRoot = xtxapp.SOF_GetCertInfo(strUserCert, 17);
 
-            int i;
             // Only 0 counts as a valid signature; any other code gives false.
-            i = svs.VerifySignedData(strUserCert, orginData, signData);
-            if (i == 0)
-                return true;
-            else
-                return false;
+            return svs.VerifySignedData(strUserCert, orginData, signData) == 0;
         }
 
         //验证签名
