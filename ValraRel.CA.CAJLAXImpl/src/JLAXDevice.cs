@@ -85,9 +85,9 @@ namespace ValraRel.CA.CAJLAXImpl
             VCTK.Initialize(this.InitParam);
             if (VCTK.GetErrorCode() != 0)
             {
-                String erroMsg = VCTK.GetErrorMessage(VCTK.GetErrorCode());
-                log.Error(erroMsg);
-                MessageBox.Show(erroMsg, "提示",
+                String errorMsg = VCTK.GetErrorMessage(VCTK.GetErrorCode());
+                log.Error(errorMsg);
+                MessageBox.Show(errorMsg, "提示",
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
                 VCTK.Finalize();
                 return null;
@@ -226,7 +226,7 @@ namespace ValraRel.CA.CAJLAXImpl
             this.ConnectToTsaServer(this.tsSrvIP, this.tsSrvPort);
             String tsResultData = JITClient.TsaSign("", 1, data);
             log.Info("调用TsaSign返回: " + tsResultData);
-            if (tsResultData == null || tsResultData == "" || tsResultData.Length == 0)
+            if (tsResultData == null || tsResultData == "")
             {
 
                 errlogid = JITClient.GetErrorCodeEx();
@@ -357,7 +357,7 @@ namespace ValraRel.CA.CAJLAXImpl
             if (String.IsNullOrEmpty(this.strCertId) || empIdNo != this.strEmpIdNo)
             {
                 LoginForm loginForm = new LoginForm();
-                loginForm.AttachXTXApp(empName, empIdNo);
+                loginForm.AttachEmployee(empName, empIdNo);
                 loginForm.ShowDialog();
                 this.strCertId = loginForm.StrCertId;
                 this.strUserCert = loginForm.StrUserCert;

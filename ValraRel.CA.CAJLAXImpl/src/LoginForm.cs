@@ -45,7 +45,7 @@ namespace ValraRel.CA.CAJLAXImpl
             CancelButton = btnCancel;
         }
 
-        public void AttachXTXApp(string empName, string empIdNo)
+        public void AttachEmployee(string empName, string empIdNo)
         {
             this.empName = empName;
             this.empIdNo = empIdNo;
