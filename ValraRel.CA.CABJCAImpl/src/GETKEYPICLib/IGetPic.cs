@@ -4,7 +4,7 @@ namespace GETKEYPICLib
 {
 
 	// Dispatch interface for GetPic Class
-	[ComImport(), Guid("18D06218-A1C5-43E4-9D84-8A5334496BA9"), TypeLibType(((short) (TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FDispatchable)))]
+	[ComImport(), Guid("18D06218-A1C5-43E4-9D84-8A5334496BA9"), TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FDispatchable)]
 	public interface IGetPic
 	{
 
