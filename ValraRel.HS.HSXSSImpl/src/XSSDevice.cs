@@ -153,10 +153,10 @@ namespace ValraRel.HS.HSXSSImpl
 
                 // Index 2 is read as the fingerprint image. It is not checked, so an empty string
                 // is passed on to the result.
-                string strCertFinger = asAppCom.AS_GetSignEvidenceData(2);
+                string strFingerImage = asAppCom.AS_GetSignEvidenceData(2);
 
                 resultData.signatureImage = strHSImage;
-                resultData.fingerprintImage = strCertFinger;
+                resultData.fingerprintImage = strFingerImage;
                 // The time is taken on this machine after capture, in 24-hour form without a zone,
                 // for example "2024-01-05 14:03:27".
                 resultData.signatureTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
